@@ -105,7 +105,7 @@ public class ItemManager
             throw new KeyNotFoundException($"ItemType.FromString(): \"{name}\" is not a known item, and no legacy alias is registered for it.");
         }
 
-        private ItemType(string name, Temperature temperature, ItemType cookingResult, List<ItemType> ingredients = null, bool isBurnt = false)
+        private ItemType(string name, Temperature temperature, ItemType cookingResult = null, List<ItemType> ingredients = null, bool isBurnt = false)
         {
             this.name = name;
             this.temperature = temperature;

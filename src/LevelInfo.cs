@@ -8,7 +8,7 @@ using UnityEngine.UI;
 using Object = UnityEngine.Object;
 using MachineType = MachineManager.MachineType;
 using Machine = MachineManager.Machine;
-using LevelEditor;
+using static LevelEditor;
 using System.Linq;
 
 

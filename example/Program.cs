@@ -1,0 +1,21 @@
+// The host's part of the engine: it builds the scenes, loads "LevelSelect" first and runs frames,
+// reading one command a line from standard input (see Commands).
+using System;
+using UnityEngine;
+using UnityEngine.SceneManagement;
+
+public static class Program
+{
+    public static void Main()
+    {
+        Scenes.Register();
+        SceneManager.LoadScene("LevelSelect");
+        EngineHost.RunFrame();
+
+        string line;
+        while (!EngineHost.QuitRequested && (line = Console.ReadLine()) != null)
+        {
+            Commands.Run(line);
+        }
+    }
+}
