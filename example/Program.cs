@@ -15,7 +15,15 @@ public static class Program
         string line;
         while (!EngineHost.QuitRequested && (line = Console.ReadLine()) != null)
         {
-            Commands.Run(line);
+            // As in the engine, an exception in a handler is logged and the program goes on.
+            try
+            {
+                Commands.Run(line);
+            }
+            catch (Exception e)
+            {
+                Debug.LogError(e);
+            }
         }
     }
 }
