@@ -6,12 +6,17 @@ using UnityEngine.SceneManagement;
 
 public static class Program
 {
-    public static void Main()
+    /// <summary>Registers the scenes and runs the first frame, which loads the level select.</summary>
+    public static void Start()
     {
         Scenes.Register();
         SceneManager.LoadScene("LevelSelect");
         EngineHost.RunFrame();
+    }
 
+    public static void Main()
+    {
+        Start();
         string line;
         while (!EngineHost.QuitRequested && (line = Console.ReadLine()) != null)
         {
