@@ -1462,6 +1462,13 @@ public static class MachineManager
             outputType = ItemManager.ItemType.FromString((string)parameters["outputType"]);
         }
 
+        public override void Reset()
+        {
+            base.Reset();
+            inventory.Clear();
+            outputItem = null;
+        }
+
         public override bool RequestItemTransfer(ItemManager.ItemType itemType, Vector3Int from)
         {
             bool wasSuccessful = base.RequestItemTransfer(itemType, from);

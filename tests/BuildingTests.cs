@@ -19,13 +19,7 @@ public class BuildingTests
             { ""type"": ""Crate"", ""x"": 3, ""y"": 2 },
             { ""type"": ""Customer"", ""x"": 5, ""y"": 1, ""direction"": ""Right"", ""itemType"": ""Cooked Sashimi"" } ] }";
 
-    static void StartKitchen()
-    {
-        Game.Start();
-        Game.Run("click B (1)", "frames 1");
-        LevelInfo.LevelBlueprint.UnserializeLevelJson(Kitchen).Load();
-        GameObject.Find("Main").GetComponent<Main>().OnEnterNewLevel();
-    }
+    static void StartKitchen() => Game.Load(LevelInfo.LevelBlueprint.UnserializeLevelJson(Kitchen));
 
     static Machine At(int x, int y) => LevelInfo.GetMachineAt(x, y);
 

@@ -42,5 +42,14 @@ public static class Game
         Run("click SettingsButton", "click BackButton", "click B (" + levelID + ")", "frames 1");
     }
 
+    /// <summary>Starts the program and loads the level in Gameplay, ready to build.</summary>
+    public static void Load(LevelInfo.LevelBlueprint level)
+    {
+        Start();
+        Run("click B (1)", "frames 1");
+        level.Load();
+        GameObject.Find("Main").GetComponent<Main>().OnEnterNewLevel();
+    }
+
     public static bool Active(string name) => GameObject.Find(name) != null;
 }
