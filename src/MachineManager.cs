@@ -1409,9 +1409,9 @@ public static class MachineManager
             return blueprint;
         }
 
-        public override bool RequestItemTransfer(ItemManager.ItemType itemType, Vector3Int from)
+        public override bool RequestItemTransfer(ItemManager.ItemType itemType, Vector3Int from, bool fromSky)
         {
-            bool wasSuccessful = base.RequestItemTransfer(itemType, from);
+            bool wasSuccessful = base.RequestItemTransfer(itemType, from, fromSky);
             if (!wasSuccessful)
             {
                 return false;
@@ -1469,9 +1469,9 @@ public static class MachineManager
             outputItem = null;
         }
 
-        public override bool RequestItemTransfer(ItemManager.ItemType itemType, Vector3Int from)
+        public override bool RequestItemTransfer(ItemManager.ItemType itemType, Vector3Int from, bool fromSky)
         {
-            bool wasSuccessful = base.RequestItemTransfer(itemType, from);
+            bool wasSuccessful = base.RequestItemTransfer(itemType, from, fromSky);
             if (wasSuccessful)
             {
                 int count = 0;

@@ -95,6 +95,26 @@ public class MachineTests
         }
     }
 
+    [Fact]
+    public void HeatSorterAndCombinerTakeAnItemLandingFromAFaithPlate()
+    {
+        LevelInfo.LevelBlueprint level = Level(5, 4);
+        level.AddDispenser(0, 1, Item.RAW_SASHIMI, Direction.RIGHT);
+        level.AddMachine(MachineType.LAME_FAITH_PLATE, 1, 1);
+        Add(level, MachineType.HEAT_SORTER, 3, 1, Direction.RIGHT);
+        level.AddCustomer(4, 1, Item.RAW_SASHIMI, Direction.RIGHT);
+        level.AddDispenser(0, 3, Item.RAW_SASHIMI, Direction.RIGHT);
+        level.AddMachine(MachineType.LAME_FAITH_PLATE, 1, 3);
+        level.AddDispenser(2, 2, Item.RICE, Direction.UP);
+        level.AddMachine(MachineType.CONVEYOR, 2, 3, Direction.RIGHT);
+        Add(level, MachineType.COMBINER, 3, 3, Direction.RIGHT);
+        level.AddCustomer(4, 3, Item.NIGIRI, Direction.RIGHT);
+        Play(level, 4);
+
+        Assert.True(Satisfied(4, 1));
+        Assert.True(Satisfied(4, 3));
+    }
+
     // Raw sashimi reaches the combiner a tick before the rice, on its own line through (1, 1).
     static LevelInfo.LevelBlueprint CombinerLevel()
     {
