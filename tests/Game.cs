@@ -13,9 +13,10 @@ public static class Game
 {
     public static string DataPath { get; private set; }
 
-    public static void Start(string workshopPath = null)
+    /// <summary>Starts with a new data folder, or the given one as a restart does.</summary>
+    public static void Start(string workshopPath = null, string dataPath = null)
     {
-        DataPath = Directory.CreateTempSubdirectory("game-test").FullName;
+        DataPath = dataPath ?? Directory.CreateTempSubdirectory("game-test").FullName;
         Environment.SetEnvironmentVariable("GAME_DATA_PATH", DataPath);
         Environment.SetEnvironmentVariable("STEAM_WORKSHOP_PATH", workshopPath);
         EngineHost.Reset();
