@@ -192,8 +192,8 @@ public class CustomLevelMenuUIHandler : MonoBehaviour
         }
 
         /// <summary>
-        /// Holds the callback objects so they stay registered while downloads are pending. One is
-        /// added per item that needs downloading.
+        /// Holds the callback object so it stays registered while downloads are pending. One is
+        /// added for all the items that need downloading, since each one receives every result.
         /// </summary>
         private List<Callback<DownloadItemResult_t>> m_DownloadItemResults = new List<Callback<DownloadItemResult_t>>();
 
@@ -213,9 +213,10 @@ public class CustomLevelMenuUIHandler : MonoBehaviour
 
             if (!_isInstalled)
             {
-                m_DownloadItemResults.Add(Callback<DownloadItemResult_t>.Create(new Callback<DownloadItemResult_t>.DispatchDelegate(delegate (DownloadItemResult_t result) {
-                    this.OnDownloadItemResult(result);
-                })));
+                if (m_DownloadItemResults.Count == 0)
+                    m_DownloadItemResults.Add(Callback<DownloadItemResult_t>.Create(new Callback<DownloadItemResult_t>.DispatchDelegate(delegate (DownloadItemResult_t result) {
+                        this.OnDownloadItemResult(result);
+                    })));
                 SteamUGC.DownloadItem(id, true);
 
                 //The level path is delivered from "OnDownloadItemResult" once the download completes.
