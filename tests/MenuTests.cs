@@ -83,7 +83,7 @@ public class MenuTests
         Game.Run("click B (9)", "frames 1");
         Assert.Equal(9, Main.lastLoadedLevel);
 
-        Game.Run("key Escape", "click SettingsButton", "click DeleteAllProgressDataButton", "click BackButton", "frames 1");
+        Game.Run("key Escape", "frames 1", "click SettingsButton", "click DeleteAllProgressDataButton", "click BackButton", "frames 1");
         Assert.False(ProgressMeownager.GetLevelCompleted(1, State.NormalDone));
         Assert.False(ProgressMeownager.GetUnlocked(3));
     }
