@@ -29,10 +29,6 @@ public class SteamManager : MonoBehaviour {
     SteamAPI.RunCallbacks();
   }
 
-  private void OnApplicationQuit() {
-    Shutdown();
-  }
-
   private void OnDestroy() {
     Shutdown();
   }

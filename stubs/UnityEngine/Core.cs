@@ -217,8 +217,6 @@ namespace UnityEngine
                 if (gameObject != null) EngineHost.UpdateLifecycle(gameObject);
             }
         }
-
-        public bool isActiveAndEnabled => enabled && gameObject.activeInHierarchy;
     }
 
     public class MonoBehaviour : Behaviour
@@ -236,11 +234,6 @@ namespace UnityEngine
             coroutine.Step();
             if (!coroutine.done) EngineHost.coroutines.Add(coroutine);
             return coroutine;
-        }
-
-        public void StopAllCoroutines()
-        {
-            foreach (Coroutine c in EngineHost.coroutines.Where(c => c.owner == this)) c.done = true;
         }
 
         public static void print(object message) => Debug.Log(message);
@@ -284,8 +277,6 @@ namespace UnityEngine
         }
 
         public Transform root => parentTransform == null ? this : parentTransform.root;
-        public int childCount => children.Count;
-        public Transform GetChild(int index) => children[index];
         public IEnumerator GetEnumerator() => children.ToList().GetEnumerator();
 
         public Quaternion rotation
@@ -431,10 +422,8 @@ namespace UnityEngine
     {
         public static Vector3 mousePosition => EngineHost.MousePosition;
         public static bool GetKeyDown(KeyCode key) => EngineHost.keysThisFrame.Contains(key);
-        public static bool GetKey(KeyCode key) => EngineHost.keysThisFrame.Contains(key);
         public static bool GetMouseButtonDown(int button) => EngineHost.buttons[button] && !EngineHost.buttonsLastFrame[button];
         public static bool GetMouseButton(int button) => EngineHost.buttons[button];
-        public static bool GetMouseButtonUp(int button) => !EngineHost.buttons[button] && EngineHost.buttonsLastFrame[button];
     }
 
     public static class Time

@@ -97,9 +97,6 @@ namespace UnityEngine
 
         public static RenderTexture active { get; set; }
 
-        /// <summary>Drops the contents; the texture is made again, cleared, when next used.</summary>
-        public void Release() => pixels = null;
-
         internal Color[] Pixels => pixels ??= new Color[w * h];
 
         internal void Fill(Color color) => Array.Fill(Pixels, color);
