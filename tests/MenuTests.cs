@@ -120,6 +120,29 @@ public class MenuTests
     }
 
     [Fact]
+    public void ALevelWonWithoutTheTimeTravelerOffersItsHourglass()
+    {
+        Game.Start();
+        ProgressMeownager.SetLevelCompleted(1, State.NormalDone);
+        ProgressMeownager.SetLevelCompleted(2, State.NormalDone);
+        Game.Run("click SettingsButton", "click BackButton", "frames 1");
+        Assert.False(Game.Active("HourGlassButton"));
+
+        // Back Way: the line comes round to the customer's right; the time traveler's crate blocks
+        // the top way, and it brings rice to serve too.
+        Game.Run("click B (3)", "frames 1", "tile 0 1", "down", "tile 1 1", "tile 1 2", "tile 2 2", "tile 3 2", "tile 4 2",
+            "tile 5 2", "tile 5 1", "tile 4 1", "up", "key Space", "frames 120");
+        Assert.True(ProgressMeownager.GetLevelCompleted(3, State.TimeTravelerNeeded));
+
+        Game.Run("click ReturnToMenuButton", "frames 1", "click HourGlassButton", "frames 1");
+        Assert.True(Main.lastLoadedLevelTimeTraveler);
+        Assert.IsType<MachineManager.TimeTravelerChilling>(LevelInfo.GetMachineAt(3, 2));
+        Game.Run("tile 0 1", "down", "tile 1 1", "tile 1 0", "tile 2 0", "tile 3 0", "tile 4 0", "tile 5 0", "tile 5 1",
+            "tile 4 1", "up", "tile 0 3", "down", "tile 1 3", "tile 2 3", "tile 3 3", "tile 4 3", "up", "key Space", "frames 120");
+        Assert.True(ProgressMeownager.GetLevelCompleted(3, State.TimeTravelerDone));
+    }
+
+    [Fact]
     public void OverlaysPauseTheLevelAndOfferReplayNextAndMenu()
     {
         Game.Start();
