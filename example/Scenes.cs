@@ -56,9 +56,7 @@ public static class Scenes
     private static void BuildGameplay()
     {
         BuildCommon();
-        GameObject camera = new GameObject("Main Camera") { tag = "MainCamera" };
-        camera.transform.position = new Vector3(0, 0, -10);
-        camera.AddComponent<Camera>().orthographic = true;
+        GameObject camera = MainCamera();
         camera.AddComponent<OutlineColorTableBinder>().table = Resources.Load<ColorObjectTable>("ColorObjectTable");
         camera.AddComponent<PostProcessLayer>().effects.Add(ScriptableObject.CreateInstance<PostProcessOutline>());
 
@@ -96,9 +94,7 @@ public static class Scenes
     private static void BuildLevelEditor()
     {
         BuildCommon();
-        GameObject camera = new GameObject("Main Camera") { tag = "MainCamera" };
-        camera.transform.position = new Vector3(0, 0, -10);
-        camera.AddComponent<Camera>().orthographic = true;
+        MainCamera();
 
         GameObject levelButton = AddButton(EngineHost.CreatePrefab("LevelButton"));
         levelButton.AddComponent<CustomLevelUISection>();
@@ -158,6 +154,14 @@ public static class Scenes
         {
             new GameObject("SteamManager").AddComponent<SteamManager>();
         }
+    }
+
+    private static GameObject MainCamera()
+    {
+        GameObject camera = new GameObject("Main Camera") { tag = "MainCamera" };
+        camera.transform.position = new Vector3(0, 0, -10);
+        camera.AddComponent<Camera>().orthographic = true;
+        return camera;
     }
 
     private static GameObject Button(string name, UnityAction action)

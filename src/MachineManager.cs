@@ -453,6 +453,10 @@ public static class MachineManager
 
         public virtual bool OutputToOutput(HeldItem heldItem)
         {
+            if (heldItem.GetOutputDirection() == null)
+            {
+                return false;
+            }
             return OutputToOutput(heldItem, GetPosition() + heldItem.GetOutputDirection().GetVector());
         }
 

@@ -96,6 +96,20 @@ public class MachineTests
     }
 
     [Fact]
+    public void HeatSorterKeepsAnItemThatNoOpenSideMatches()
+    {
+        LevelInfo.LevelBlueprint level = Level(3, 3);
+        level.AddDispenser(0, 1, Item.SUSHI, Direction.RIGHT);
+        Add(level, MachineType.HEAT_SORTER, 1, 1, Direction.RIGHT);
+        level.GetMachineBlueprints()[1]["directionTemperatures"] = new Newtonsoft.Json.Linq.JArray { "Cold", "Null", "Hot" };
+        level.AddCustomer(2, 1, Item.SUSHI, Direction.RIGHT);
+        Play(level, 4);
+
+        Assert.Single(At(1, 1).GetHeldItems());
+        Assert.False(Satisfied(2, 1));
+    }
+
+    [Fact]
     public void HeatSorterAndCombinerTakeAnItemLandingFromAFaithPlate()
     {
         LevelInfo.LevelBlueprint level = Level(5, 4);

@@ -75,25 +75,14 @@ namespace UnityEngine
         private static Object Load(string path, Type type)
         {
             if (path == null) return null;
-            lock (Loaded)
-            {
-                if (Loaded.TryGetValue((type, path), out Object cached)) return cached;
-                string file = Path.Combine(AppContext.BaseDirectory, "Resources", path.TrimStart('/'));
-                string name = Path.GetFileName(path);
-                Object asset;
-                try
-                {
-                    asset = Read(path, file, name, type);
-                }
-                catch (Exception e) when (e is JsonException || e is KeyNotFoundException || e is InvalidOperationException || e is FormatException)
-                {
-                    throw new InvalidDataException($"Resources: cannot read '{path}' as {type.Name}: {e.Message}", e);
-                }
-                if (asset == null) return null;
-                asset.name ??= name;
-                Loaded[(type, path)] = asset;
-                return asset;
-            }
+            if (Loaded.TryGetValue((type, path), out Object cached)) return cached;
+            string file = Path.Combine(AppContext.BaseDirectory, "Resources", path.TrimStart('/'));
+            string name = Path.GetFileName(path);
+            Object asset = Read(path, file, name, type);
+            if (asset == null) return null;
+            asset.name ??= name;
+            Loaded[(type, path)] = asset;
+            return asset;
         }
 
         private static Object Read(string path, string file, string name, Type type)
@@ -148,7 +137,7 @@ namespace UnityEngine
         private static string ReadText(string file) => File.Exists(file) ? File.ReadAllText(file) : null;
 
         private static JsonDocument ReadJson(string file) =>
-            File.Exists(file) ? JsonDocument.Parse(File.ReadAllText(file), new JsonDocumentOptions { AllowTrailingCommas = true, CommentHandling = JsonCommentHandling.Skip }) : null;
+            File.Exists(file) ? JsonDocument.Parse(File.ReadAllText(file)) : null;
 
         private static Material ReadMaterial(JsonElement e, string name)
         {
