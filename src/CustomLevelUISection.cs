@@ -1,5 +1,4 @@
 using System.IO;
-using Newtonsoft.Json;
 using TMPro;
 using UnityEngine;
 using UnityEngine.SceneManagement;
@@ -69,28 +68,7 @@ public class CustomLevelUISection : MonoBehaviour
     /// </summary>
     private void OpenInEditor()
     {
-        if (!File.Exists(levelDataPath))
-        {
-            Debug.LogError("Level file not found: " + levelDataPath);
-            return;
-        }
-
-        LevelInfo.LevelBlueprint blueprint;
-        try
-        {
-            blueprint = LevelInfo.LevelBlueprint.UnserializeLevelJson(File.ReadAllText(levelDataPath));
-        }
-        catch (JsonException)
-        {
-            blueprint = null;
-        }
-        if (blueprint == null)
-        {
-            Debug.LogError("Level file is empty or not a level: " + levelDataPath);
-            return;
-        }
-
-        LevelEditor.LevelEditorInfo.currentLevelBlueprint = blueprint;
+        LevelEditor.LevelEditorInfo.currentLevelBlueprint = LevelInfo.LevelBlueprint.UnserializeLevelJson(File.ReadAllText(levelDataPath));
         LevelEditor.LevelEditorInfo.currentName = myName;
         LevelEditor.LevelEditorInfo.currentPath = levelDataPath;
         LevelEditor.LevelEditorInfo.justCreated = false;

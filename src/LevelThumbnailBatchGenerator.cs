@@ -1,6 +1,5 @@
 using System.Collections;
 using System.IO;
-using Newtonsoft.Json;
 using UnityEngine;
 
 /// <summary>
@@ -13,80 +12,37 @@ public static class LevelThumbnailBatchGenerator
     private const int ThumbnailHeight = 256;
 
     /// <summary>
-    /// A coroutine capturing one level's thumbnail to Utility.GetLevelImagePath(folderPath). A folder
-    /// without a readable level.json, or a scene without a main camera, gives no thumbnail.
+    /// A coroutine capturing one level's thumbnail to Utility.GetLevelImagePath(folderPath).
     /// </summary>
     public static IEnumerator CaptureOne(string name, string folderPath)
     {
-        string levelDataPath = folderPath + "/level.json";
-        LevelInfo.LevelBlueprint blueprint = ReadLevel(levelDataPath);
-        if (blueprint == null)
-        {
-            Debug.LogWarning("No thumbnail for \"" + name + "\": cannot read " + levelDataPath);
-            yield break;
-        }
+        LevelInfo.LevelBlueprint blueprint = LevelInfo.LevelBlueprint.UnserializeLevelJson(File.ReadAllText(folderPath + "/level.json"));
 
         // The flag is held only while the level loads (it keeps the load off the camera). A
         // coroutine cut short by a scene change never resumes, so a flag still set across the wait
         // would stay set and stop the next Gameplay scene's Main.
         Main.IsPocketInstance = true;
-        try
-        {
-            blueprint.Load();
-        }
-        finally
-        {
-            Main.IsPocketInstance = false;
-        }
+        blueprint.Load();
+        Main.IsPocketInstance = false;
 
         // The machines placed by the load are drawn by the end of this frame.
         yield return new WaitForEndOfFrame();
 
         Camera camera = Camera.main;
-        if (camera == null)
-        {
-            Debug.LogWarning("No thumbnail for \"" + name + "\": no main camera.");
-            LevelInfo.ClearMap();
-            yield break;
-        }
-
         RenderTexture previousTarget = camera.targetTexture;
         RenderTexture previousActive = RenderTexture.active;
         RenderTexture renderTexture = new RenderTexture(ThumbnailWidth, ThumbnailHeight, 24);
         Texture2D texture = new Texture2D(ThumbnailWidth, ThumbnailHeight);
-        try
-        {
-            camera.targetTexture = renderTexture;
-            camera.Render();
-            RenderTexture.active = renderTexture;
-            texture.ReadPixels(new Rect(0, 0, ThumbnailWidth, ThumbnailHeight), 0, 0);
-            texture.Apply();
-        }
-        finally
-        {
-            camera.targetTexture = previousTarget;
-            RenderTexture.active = previousActive;
-            LevelInfo.ClearMap();
-        }
+        camera.targetTexture = renderTexture;
+        camera.Render();
+        RenderTexture.active = renderTexture;
+        texture.ReadPixels(new Rect(0, 0, ThumbnailWidth, ThumbnailHeight), 0, 0);
+        texture.Apply();
+        camera.targetTexture = previousTarget;
+        RenderTexture.active = previousActive;
+        LevelInfo.ClearMap();
 
         File.WriteAllBytes(Utility.GetLevelImagePath(folderPath), texture.EncodeToPNG());
         Debug.Log("Saved the thumbnail of \"" + name + "\".");
-
-        Object.Destroy(renderTexture);
-        Object.Destroy(texture);
-    }
-
-    private static LevelInfo.LevelBlueprint ReadLevel(string levelDataPath)
-    {
-        if (!File.Exists(levelDataPath))
-            return null;
-        try
-        {
-            return LevelInfo.LevelBlueprint.UnserializeLevelJson(File.ReadAllText(levelDataPath));
-        }
-        catch (JsonException)
-        {
-            return null;
-        }
     }
 }
