@@ -14,7 +14,7 @@ namespace UnityEngine
         public Color backgroundColor = new Color(0.19f, 0.3f, 0.47f, 0f);
         public RenderTexture targetTexture;
 
-        private Dictionary<CameraEvent, List<CommandBuffer>> commandBuffers = new Dictionary<CameraEvent, List<CommandBuffer>>();
+        private readonly Dictionary<CameraEvent, List<CommandBuffer>> commandBuffers = new Dictionary<CameraEvent, List<CommandBuffer>>();
 
         /// <summary>The first enabled camera, on an active object tagged "MainCamera", in the loaded scenes.</summary>
         public static Camera main
@@ -85,11 +85,5 @@ namespace UnityEngine
         /// <summary>The buffers bound at that event, in the order they were added.</summary>
         public CommandBuffer[] GetCommandBuffers(CameraEvent evt) =>
             commandBuffers.TryGetValue(evt, out List<CommandBuffer> list) ? list.ToArray() : new CommandBuffer[0];
-
-        protected internal override void AfterClone()
-        {
-            base.AfterClone();
-            commandBuffers = new Dictionary<CameraEvent, List<CommandBuffer>>();
-        }
     }
 }

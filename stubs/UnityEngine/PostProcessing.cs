@@ -158,13 +158,5 @@ namespace UnityEngine.Rendering.PostProcessing
                 renderer.Render(context);
             }
         }
-
-        protected internal override void AfterClone()
-        {
-            base.AfterClone();
-            effects = new List<PostProcessEffectSettings>(effects);
-            renderers = new Dictionary<PostProcessEffectSettings, PostProcessEffectRenderer>();
-            context = null;
-        }
     }
 }

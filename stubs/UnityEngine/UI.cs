@@ -13,7 +13,6 @@ namespace UnityEngine.Events
 
         public void AddListener(UnityAction call) => listeners.Add(call);
 
-
         public void RemoveAllListeners() => listeners.Clear();
 
         /// <summary>Calls the listeners there were when it started, in the order they were added.</summary>
