@@ -134,10 +134,10 @@ public static class Utility
         public enum VerticalAnimation { Off, JumpyHop, JumpyStart, JumpyLow }
 
         /// <summary>Height of the top of a jump (JumpyHop/JumpyStart), in tiles.</summary>
-        public const float JumpHeight = 1f;
+        private const float JumpHeight = 1f;
 
         /// <summary>Height of the top of a JumpyLow arc, in tiles.</summary>
-        public const float LowJumpHeight = 0.25f;
+        private const float LowJumpHeight = 0.25f;
 
         private Direction startDirection;
         private Direction endDirection;

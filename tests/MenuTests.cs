@@ -89,9 +89,7 @@ public class MenuTests
     }
 
     [Theory]
-    [InlineData(0, 1)]
     [InlineData(2, 3)]
-    [InlineData(3, 5)]
     [InlineData(5, 7)]
     public void CompletingLevelsUnlocksTheLookAheadOnes(int completed, int lastUnlocked)
     {

@@ -154,22 +154,18 @@ namespace UnityEngine
     public sealed class SpriteRenderer : Renderer
     {
         public Sprite sprite;
-        public Color color = Color.white;
     }
 
     /// <summary>One recorded instanced draw (from Graphics or a CommandBuffer).</summary>
     public sealed class InstancedDraw
     {
         public Mesh mesh;
-        public int submeshIndex;
         public Material material;
-        /// <summary>-1 (every pass) for Graphics.DrawMeshInstanced.</summary>
-        public int shaderPass;
         /// <summary>A copy of the instances drawn: exactly the call's count.</summary>
         public Matrix4x4[] matrices;
         public MaterialPropertyBlock properties;
 
-        internal static InstancedDraw Record(Mesh mesh, int submeshIndex, Material material, int shaderPass,
+        internal static InstancedDraw Record(Mesh mesh, Material material,
             IList<Matrix4x4> matrices, int count, MaterialPropertyBlock properties)
         {
             if (mesh == null) throw new ArgumentNullException(nameof(mesh));
@@ -181,8 +177,7 @@ namespace UnityEngine
             for (int i = 0; i < count; i++) copy[i] = matrices[i];
             return new InstancedDraw
             {
-                mesh = mesh, submeshIndex = submeshIndex, material = material, shaderPass = shaderPass,
-                matrices = copy, properties = properties,
+                mesh = mesh, material = material, matrices = copy, properties = properties,
             };
         }
     }
@@ -202,7 +197,7 @@ namespace UnityEngine
         public static void DrawMeshInstanced(Mesh mesh, int submeshIndex, Material material, List<Matrix4x4> matrices,
             MaterialPropertyBlock properties)
         {
-            InstancedDraw draw = InstancedDraw.Record(mesh, submeshIndex, material, -1, matrices, matrices?.Count ?? 0, properties);
+            InstancedDraw draw = InstancedDraw.Record(mesh, material, matrices, matrices?.Count ?? 0, properties);
             if (drawFrame != Time.frameCount)
             {
                 drawn.Clear();
@@ -212,7 +207,7 @@ namespace UnityEngine
         }
     }
 
-    public enum CursorMode { Auto, ForceSoftware }
+    public enum CursorMode { Auto }
 
     public static class Cursor
     {
@@ -266,6 +261,6 @@ namespace UnityEngine.Rendering
         }
 
         public void DrawMeshInstanced(Mesh mesh, int submeshIndex, Material material, int shaderPass, Matrix4x4[] matrices, int count) =>
-            draws.Add(InstancedDraw.Record(mesh, submeshIndex, material, shaderPass, matrices, count, null));
+            draws.Add(InstancedDraw.Record(mesh, material, matrices, count, null));
     }
 }
