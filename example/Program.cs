@@ -30,5 +30,7 @@ public static class Program
                 Debug.LogError(e);
             }
         }
+        // The end of the input is the window closing: the application quits.
+        Application.Quit();
     }
 }

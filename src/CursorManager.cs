@@ -6,7 +6,8 @@ using UnityEngine;
 /// </summary>
 public class CursorManager : MonoBehaviour {
   private static string requestedCursor;
-  private string appliedCursor;
+  // The engine's cursor outlives a scene load, so what was applied last does too.
+  private static string appliedCursor;
 
   public static void RequestCursor(string cursorName) {
     requestedCursor = cursorName;

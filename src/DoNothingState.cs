@@ -50,6 +50,14 @@ public class DoNothingState : GameplayState
             lastPlacedConveyor = LevelInfo.GetMachineAt(hovered);
             strokeChanged = true;
         }
+        else if (InputInfo.MouseLeft() && hovered != previous && lastPlacedConveyor != null
+            && LevelInfo.GetMachineAt(previous) == lastPlacedConveyor && LevelInfo.GetMachineAt(hovered) != null
+            && Vector3.Distance(previous, hovered) == 1)
+        {
+            // Moving from the stroke's last conveyor onto a neighbouring machine ends the line there,
+            // so that conveyor turns to feed it; the stroke records the turn when it ends.
+            lastPlacedConveyor.SetDirection(Utility.Direction.GetDirectionTo(previous, hovered));
+        }
 
         if (InputInfo.MouseRightClick() && LevelInfo.GetMachineAt(hovered) is MachineManager.Conveyor conveyor)
         {

@@ -685,6 +685,8 @@ public static class LevelInfo
     /// <param name="timeTraveler">Whether to load the level with the time traveler machines included.</param>
     public static void LoadLevel(int levelID, bool timeTraveler = false)
     {
+        // An ID past the list leaves the stored level and time traveler flag as they were.
+        if (levelID >= levelNames.Count) { return; }
         Main.lastLoadedLevel = levelID;
         Main.lastLoadedLevelTimeTraveler = timeTraveler;
         

@@ -1473,6 +1473,14 @@ public static class MachineManager
             outputItem = null;
         }
 
+        public override Dictionary<string, object> GenerateBlueprint()
+        {
+            Dictionary<string, object> blueprint = base.GenerateBlueprint();
+            blueprint["ingredientTypes"] = new JArray(ingredientTypes.Select(type => type.GetName()));
+            blueprint["outputType"] = outputType.GetName();
+            return blueprint;
+        }
+
         public override bool RequestItemTransfer(ItemManager.ItemType itemType, Vector3Int from, bool fromSky)
         {
             bool wasSuccessful = base.RequestItemTransfer(itemType, from, fromSky);

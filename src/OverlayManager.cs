@@ -89,6 +89,7 @@ public class OverlayManager : MonoBehaviour {
   }
 
   public void OnReturnToMenuPressed() {
+    LevelInfo.editorLevelLoad = false;
     SceneManager.LoadScene("LevelSelect");
   }
 

@@ -71,6 +71,17 @@ public class BuildingTests
     }
 
     [Fact]
+    public void ALineDrawnOntoAMachineFromTheSideTurnsToFeedItWithinTheStroke()
+    {
+        Game.Start();
+        Game.Run("click B (1)", "tile 0 1", "down", "tile 1 1", "tile 1 2", "tile 2 2", "tile 3 2", "tile 4 2", "tile 4 1", "tile 5 1", "up");
+        Assert.Equal(Utility.Direction.RIGHT, At(4, 1).GetDirection());
+
+        Game.Run("key Z", "key Y", "key Space", "frames 80");
+        Assert.True(Game.Active("WinMenu"));
+    }
+
+    [Fact]
     public void UndoAndRedoStepThroughTheEdits()
     {
         StartKitchen();

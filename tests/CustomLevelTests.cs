@@ -125,6 +125,18 @@ public class CustomLevelTests
     }
 
     [Fact]
+    public void ReturningToTheMenuFromAPlayTestEndsIt()
+    {
+        OpenMenu();
+        Buttons("LocalLevels").Single(b => b.myName == "First").GetComponent<Button>().onClick.Invoke();
+        Game.Run("frames 2", "click PlayButton", "frames 2", "click PauseMenuButton", "click PauseReturnToMenuButton", "frames 1");
+        Game.Run("click B (1)", "frames 2");
+
+        Assert.IsType<MachineManager.Customer>(LevelInfo.GetMachineAt(5, 1));
+        Assert.False(ProgressMeownager.GetLevelCompleted(1, ProgressMeownager.CompletedState.NormalDone));
+    }
+
+    [Fact]
     public void LevelBlueprintsAddSerializeAndCompareMachines()
     {
         LevelInfo.LevelBlueprint level = new LevelInfo.LevelBlueprint(new Utility.Rectangle(0, 0, 4, 2), new Utility.Rectangle(5, 0, 5, 6));

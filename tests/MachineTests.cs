@@ -72,6 +72,17 @@ public class MachineTests
         Assert.True(Satisfied(4, 2));
     }
 
+    [Fact]
+    public void CombinerKeepsItsRecipeThroughARestart()
+    {
+        LevelInfo.LevelBlueprint level = CombinerLevel();
+        level.GetMachineBlueprints().Find(m => (string)m["type"] == "Combiner")["outputType"] = Item.PIZZA.GetName();
+        Game.Load(level);
+        Game.Run("key R");
+
+        Assert.Same(Item.PIZZA, ((MachineManager.Combiner)At(3, 1)).outputType);
+    }
+
     [Theory]
     [InlineData("Frozen Sashimi", 1, 0)]
     [InlineData("Raw Sashimi", 2, 1)]

@@ -54,6 +54,14 @@ public class MenuTests
     }
 
     [Fact]
+    public void TheHandCursorIsPutBackAfterASceneChange()
+    {
+        Game.Start();
+        Game.Run("enter B (1)", "click B (1)", "frames 1");
+        Assert.Null(Cursor.currentTexture);
+    }
+
+    [Fact]
     public void InfoSettingsAndQuitButtonsOfTheLevelSelect()
     {
         Game.Start();
@@ -86,6 +94,23 @@ public class MenuTests
         Game.Run("key Escape", "frames 1", "click SettingsButton", "click DeleteAllProgressDataButton", "click BackButton", "frames 1");
         Assert.False(ProgressMeownager.GetLevelCompleted(1, State.NormalDone));
         Assert.False(ProgressMeownager.GetUnlocked(3));
+    }
+
+    [Fact]
+    public void UnlockAllLevelsIsWrittenWhenTheGameQuitsOrItsInputEnds()
+    {
+        Game.Start();
+        string quitPath = Game.DataPath;
+        Game.Run("click SettingsButton", "click UnlockAllLevelsButton", "click BackButton", "click QuitButton");
+        Game.Start();
+        string inputEndPath = Game.DataPath;
+        Console.SetIn(new StringReader("click SettingsButton\nclick UnlockAllLevelsButton\n"));
+        Program.Main();
+
+        Game.Start(dataPath: quitPath);
+        Assert.True(ProgressMeownager.GetUnlocked(5));
+        Game.Start(dataPath: inputEndPath);
+        Assert.True(ProgressMeownager.GetUnlocked(5));
     }
 
     [Theory]
@@ -179,6 +204,20 @@ public class MenuTests
         Game.Run("click ReplayButton");
         Assert.False(Game.Active("WinMenu"));
         Assert.True(GameplayStateMachine.IsInState<DoNothingState>());
+    }
+
+    [Fact]
+    public void NextAfterTheLastLevelKeepsItAndItCanBeWonAgain()
+    {
+        Game.Start();
+        Game.OpenLevel(37);
+        Game.Run("tile 5 1", "down", "tile 3 1", "up", "tile 0 0", "down", "tile 1 0", "tile 2 0", "tile 2 1", "tile 3 1", "up",
+            "tile 4 0", "down", "tile 4 1", "tile 5 1", "tile 5 0", "tile 6 0", "tile 7 0", "up", "key Space", "frames 150");
+        Game.Run("click NextLevelButton", "frames 1");
+        Assert.Equal(37, Main.lastLoadedLevel);
+
+        Game.Run("key Space", "frames 150");
+        Assert.True(Game.Active("WinMenu"));
     }
 
     [Fact]

@@ -29,8 +29,12 @@ namespace UnityEngine
         /// <summary>The host opens nothing: it prints the URL.</summary>
         public static void OpenURL(string url) => Console.WriteLine("OpenURL: " + url);
 
-        /// <summary>Ends the host's frame loop.</summary>
-        public static void Quit() => EngineHost.RequestQuit();
+        /// <summary>Writes PlayerPrefs, as the engine does when the application quits, and ends the host's frame loop.</summary>
+        public static void Quit()
+        {
+            PlayerPrefs.Save();
+            EngineHost.RequestQuit();
+        }
     }
 
     /// <summary>
