@@ -160,7 +160,7 @@ public static class Scenes
     {
         GameObject camera = new GameObject("Main Camera") { tag = "MainCamera" };
         camera.transform.position = new Vector3(0, 0, -10);
-        camera.AddComponent<Camera>().orthographic = true;
+        camera.AddComponent<Camera>();
         return camera;
     }
 

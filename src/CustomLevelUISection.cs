@@ -10,9 +10,13 @@ using UnityEngine.UI;
 /// </summary>
 public class CustomLevelUISection : MonoBehaviour
 {
-    /// <summary>The level's name, as shown on the button.</summary>
+    /// <summary>
+    /// The level's name, as shown on the button.
+    /// </summary>
     public string myName;
-    /// <summary>The level's folder, which holds level.json and the thumbnail.</summary>
+    /// <summary>
+    /// The level's folder, which holds level.json and the thumbnail.
+    /// </summary>
     public string myPath;
 
     private string levelDataPath;

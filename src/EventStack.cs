@@ -29,7 +29,7 @@ public static class EventStack
     public static void Record()
     {
         Layout layout = CaptureLayout();
-        if (current >= 0 && AreLayoutsEqual(layout, history[current]))
+        if (AreLayoutsEqual(layout, history[current]))
         {
             return;
         }
@@ -67,11 +67,6 @@ public static class EventStack
     /// </summary>
     public static void RestoreStart()
     {
-        if (history.Count == 0)
-        {
-            return;
-        }
-
         RestoreLayout(history[0]);
         Record();
     }

@@ -4,7 +4,9 @@
 /// </summary>
 public abstract class GameplayState
 {
-    /// <summary>Whether the camera may orbit while in this state.</summary>
+    /// <summary>
+    /// Whether the camera may orbit while in this state.
+    /// </summary>
     public virtual bool CanOrbit => false;
 
     public virtual void Enter() { }

@@ -20,28 +20,27 @@ public class LevelEditor : MonoBehaviour {
   public static class LevelEditorInfo {
     public static LevelInfo.LevelBlueprint currentLevelBlueprint;
     public static string currentName;
-    /// <summary>The level.json the level is saved to.</summary>
+    /// <summary>
+    /// The level.json the level is saved to.
+    /// </summary>
     public static string currentPath;
     public static bool justCreated;
   }
 
   /// <summary>
-  /// A new level: the blueprint in Resources "Levels/Editor", or one 8 by 6 bounding box when that
-  /// is missing.
+  /// A new level: the blueprint in Resources "Levels/Editor".
   /// </summary>
   public static LevelInfo.LevelBlueprint GenerateEmptyLevelBlueprint() {
-    LevelInfo.LevelBlueprint blueprint = LevelInfo.LevelBlueprint.UnserializeLevel("Editor");
-    if (blueprint == null) {
-      blueprint = new LevelInfo.LevelBlueprint(new Utility.Rectangle(0, 0, 7, 5));
-    }
-    return blueprint;
+    return LevelInfo.LevelBlueprint.UnserializeLevel("Editor");
   }
 
   public GameObject customLevelMenu;
   public GameObject editorPanel;
 
   private int machineTypeIndex = 0;
-  /// <summary>The last grid tile the pointer was over outside the UI: the one the buttons act on.</summary>
+  /// <summary>
+  /// The last grid tile the pointer was over outside the UI: the one the buttons act on.
+  /// </summary>
   private Vector3Int hoveredTile;
 
   private static bool Editing => LevelEditorInfo.currentLevelBlueprint != null;
@@ -103,7 +102,9 @@ public class LevelEditor : MonoBehaviour {
     Debug.Log("Level editor: placing " + GetChosenMachineType().GetName());
   }
 
-  /// <summary>Turns the hovered machine a quarter turn anticlockwise.</summary>
+  /// <summary>
+  /// Turns the hovered machine a quarter turn anticlockwise.
+  /// </summary>
   public void Rotate() {
     Machine machine = GetHoveredMachine();
     if (machine == null) {
@@ -122,7 +123,9 @@ public class LevelEditor : MonoBehaviour {
     Debug.Log("Level editor: " + machine.GetName() + " draggable: " + machine.GetDraggable());
   }
 
-  /// <summary>Gives the hovered dispenser or customer the next item.</summary>
+  /// <summary>
+  /// Gives the hovered dispenser or customer the next item.
+  /// </summary>
   public void NextItem() {
     Machine machine = GetHoveredMachine();
     if (!(machine is MachineManager.Dispenser) && !(machine is MachineManager.Customer)) {
@@ -141,19 +144,25 @@ public class LevelEditor : MonoBehaviour {
     Debug.Log("Level editor: " + machine.GetName() + " item: " + next.GetName());
   }
 
-  /// <summary>Writes the level as placed to LevelEditorInfo.currentPath.</summary>
+  /// <summary>
+  /// Writes the level as placed to LevelEditorInfo.currentPath.
+  /// </summary>
   public void Save() {
     LevelInfo.LevelBlueprint blueprint = BuildBlueprint();
     File.WriteAllText(LevelEditorInfo.currentPath, blueprint.Serialize());
     Debug.Log("Level editor: saved \"" + blueprint.name + "\" to " + LevelEditorInfo.currentPath);
   }
 
-  /// <summary>Plays the level as placed, without writing it. Quitting the level comes back here.</summary>
+  /// <summary>
+  /// Plays the level as placed, without writing it. Quitting the level comes back here.
+  /// </summary>
   public void Play() {
     LevelInfo.LoadLevelBeingEdited(BuildBlueprint());
   }
 
-  /// <summary>Closes the level and goes back to the menu.</summary>
+  /// <summary>
+  /// Closes the level and goes back to the menu.
+  /// </summary>
   public void Back() {
     LevelInfo.ClearMap();
     LevelEditorInfo.currentLevelBlueprint = null;

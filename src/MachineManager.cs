@@ -1470,7 +1470,6 @@ public static class MachineManager
         {
             base.Reset();
             inventory.Clear();
-            outputItem = null;
         }
 
         public override Dictionary<string, object> GenerateBlueprint()

@@ -59,8 +59,8 @@ public static class Utility
         public int GetAngle() { return angle; }
 
         /// <summary>
-        /// Turns a raw direction, written for a machine facing RIGHT, to a machine facing
-        /// <paramref name="facing"/>. ABOVE stays ABOVE, and facing ABOVE turns nothing.
+        /// Turns a raw direction, written for a machine facing RIGHT, to a machine facing the given
+        /// direction. ABOVE stays ABOVE, and facing ABOVE turns nothing.
         /// </summary>
         /// <param name="facing">The direction the machine faces.</param>
         /// <returns>The turned direction, e.g. LEFT.Rotate(UP) is DOWN.</returns>
@@ -106,12 +106,12 @@ public static class Utility
         /// </summary>
         /// <param name="from">The position to look from.</param>
         /// <param name="to">The position to look at.</param>
-        /// <returns>The cardinal direction towards <paramref name="to"/>.</returns>
+        /// <returns>The cardinal direction towards the second position.</returns>
         public static Direction GetDirectionTo(Vector3 from, Vector3 to)
         {
             float dx = to.x - from.x;
             float dy = to.y - from.y;
-            if (Math.Abs(dx) >= Math.Abs(dy))
+            if (Mathf.Abs(dx) >= Mathf.Abs(dy))
             {
                 return dx >= 0 ? RIGHT : LEFT;
             }
@@ -133,10 +133,14 @@ public static class Utility
         /// </summary>
         public enum VerticalAnimation { Off, JumpyHop, JumpyStart, JumpyLow }
 
-        /// <summary>Height of the top of a jump (JumpyHop/JumpyStart), in tiles.</summary>
+        /// <summary>
+        /// Height of the top of a jump (JumpyHop/JumpyStart), in tiles.
+        /// </summary>
         private const float JumpHeight = 1f;
 
-        /// <summary>Height of the top of a JumpyLow arc, in tiles.</summary>
+        /// <summary>
+        /// Height of the top of a JumpyLow arc, in tiles.
+        /// </summary>
         private const float LowJumpHeight = 0.25f;
 
         private Direction startDirection;
@@ -153,7 +157,7 @@ public static class Utility
         /// </summary>
         /// <param name="start">The edge the path comes in from.</param>
         /// <param name="end">The edge the path leaves by.</param>
-        /// <param name="points">The points, at least one.</param>
+        /// <param name="points">The points, at least two.</param>
         public Path(Direction start, Direction end, Vector3[] points)
             : this(start, end, EvenTimes(points, 0, 1), points, points.Length == 3)
         {
@@ -165,22 +169,21 @@ public static class Utility
         /// <param name="start">The edge the path comes in from.</param>
         /// <param name="end">The edge the path leaves by.</param>
         /// <param name="times">One rising time per point.</param>
-        /// <param name="points">The points, at least one.</param>
+        /// <param name="points">The points, at least two.</param>
         public Path(Direction start, Direction end, float[] times, Vector3[] points)
             : this(start, end, (float[])times.Clone(), points, false)
         {
         }
 
         /// <summary>
-        /// A path of straight segments through points spread evenly from <paramref name="fromTime"/>
-        /// to <paramref name="toTime"/>. Between those times and 0 or 1 the item waits at the first or
-        /// last point.
+        /// A path of straight segments through points spread evenly from fromTime to toTime. Between
+        /// those times and 0 or 1 the item waits at the first or last point.
         /// </summary>
         /// <param name="start">The edge the path comes in from.</param>
         /// <param name="end">The edge the path leaves by.</param>
         /// <param name="fromTime">The time of the first point.</param>
         /// <param name="toTime">The time of the last point.</param>
-        /// <param name="points">The points, at least one.</param>
+        /// <param name="points">The points, at least two.</param>
         public Path(Direction start, Direction end, float fromTime, float toTime, Vector3[] points)
             : this(start, end, EvenTimes(points, fromTime, toTime), points, false)
         {
@@ -188,16 +191,12 @@ public static class Utility
 
         private Path(Direction start, Direction end, float[] times, Vector3[] points, bool quadratic)
         {
-            if (points.Length == 0 || times.Length != points.Length)
-            {
-                throw new ArgumentException("A path needs at least one point and one time per point.");
-            }
             startDirection = start;
             endDirection = end;
             this.points = (Vector3[])points.Clone();
             this.times = times;
             this.quadratic = quadratic;
-            segmentAnimations = new VerticalAnimation[quadratic ? 1 : Math.Max(1, points.Length - 1)];
+            segmentAnimations = new VerticalAnimation[quadratic ? 1 : points.Length - 1];
             active = true;
         }
 
@@ -206,14 +205,14 @@ public static class Utility
             float[] times = new float[points.Length];
             for (int i = 0; i < times.Length; i++)
             {
-                times[i] = times.Length == 1 ? fromTime : fromTime + (toTime - fromTime) * i / (times.Length - 1);
+                times[i] = fromTime + (toTime - fromTime) * i / (times.Length - 1);
             }
             return times;
         }
 
         /// <summary>
-        /// A path from the <paramref name="input"/> edge straight to the centre (t 0..0.5), then to the
-        /// <paramref name="output"/> edge (t 0.5..1).
+        /// A path from the input edge straight to the centre (t 0..0.5), then to the output edge
+        /// (t 0.5..1).
         /// </summary>
         /// <param name="input">The edge the path comes in from.</param>
         /// <param name="output">The edge the path leaves by.</param>
@@ -240,15 +239,15 @@ public static class Utility
         }
 
         /// <summary>
-        /// Gets the position at <paramref name="t"/>. Past 0 or 1 (or the points' own times, if they
+        /// Gets the position at t. Past 0 or 1 (or the points' own times, if they
         /// reach further) the path goes on along its first or last segment at the same speed.
         /// </summary>
         /// <param name="t">The path time, 0 to 1 across the tile.</param>
         /// <returns>The tile-local position.</returns>
         public Vector3 Get(float t)
         {
-            float low = Math.Min(0, times[0]);
-            float high = Math.Max(1, times[times.Length - 1]);
+            float low = Mathf.Min(0, times[0]);
+            float high = Mathf.Max(1, times[times.Length - 1]);
             if (t < low)
             {
                 return GetWithin(low) + GetEndVelocity(false) * (t - low);
@@ -261,7 +260,7 @@ public static class Utility
         }
 
         /// <summary>
-        /// Gets the position at <paramref name="t"/> plus the lift of the segment's
+        /// Gets the position at t plus the lift of the segment's
         /// <see cref="VerticalAnimation"/> toward the camera (negative z).
         /// </summary>
         /// <param name="t">The path time, 0 to 1 across the tile.</param>
@@ -281,10 +280,6 @@ public static class Utility
                 float s = 1 - t;
                 return points[0] * (s * s) + points[1] * (2 * s * t) + points[2] * (t * t);
             }
-            if (points.Length == 1)
-            {
-                return points[0];
-            }
             int segment = GetSegmentAt(t, out float u);
             return points[segment] + (points[segment + 1] - points[segment]) * u;
         }
@@ -296,21 +291,16 @@ public static class Utility
             {
                 return last ? (points[2] - points[1]) * 2 : (points[1] - points[0]) * 2;
             }
-            if (points.Length == 1)
-            {
-                return Vector3.zero;
-            }
             int i = last ? points.Length - 2 : 0;
-            float duration = times[i + 1] - times[i];
-            return duration > 0 ? (points[i + 1] - points[i]) * (1 / duration) : Vector3.zero;
+            return (points[i + 1] - points[i]) * (1 / (times[i + 1] - times[i]));
         }
 
         // The segment holding t and how far along it t is (0..1, held at the ends).
         private int GetSegmentAt(float t, out float u)
         {
-            if (quadratic || points.Length == 1)
+            if (quadratic)
             {
-                u = Clamp01(t);
+                u = Mathf.Clamp01(t);
                 return 0;
             }
             int segment = 0;
@@ -318,8 +308,7 @@ public static class Utility
             {
                 segment++;
             }
-            float duration = times[segment + 1] - times[segment];
-            u = duration > 0 ? Clamp01((t - times[segment]) / duration) : (t >= times[segment + 1] ? 1 : 0);
+            u = Mathf.Clamp01((t - times[segment]) / (times[segment + 1] - times[segment]));
             return segment;
         }
 
@@ -336,11 +325,6 @@ public static class Utility
                 default:
                     return 0;
             }
-        }
-
-        private static float Clamp01(float value)
-        {
-            return value < 0 ? 0 : value > 1 ? 1 : value;
         }
 
         /// <summary>
@@ -369,8 +353,8 @@ public static class Utility
         }
 
         /// <summary>
-        /// Turns the path, written for a machine facing RIGHT, to a machine facing
-        /// <paramref name="direction"/>: its directions as <see cref="Direction.Rotate"/> and its points
+        /// Turns the path, written for a machine facing RIGHT, to a machine facing the given
+        /// direction: its directions as <see cref="Direction.Rotate"/> and its points
         /// about the tile centre.
         /// </summary>
         /// <param name="direction">The direction the machine faces.</param>
@@ -390,10 +374,14 @@ public static class Utility
             return this;
         }
 
-        /// <summary>Gets the edge the path comes in from.</summary>
+        /// <summary>
+        /// Gets the edge the path comes in from.
+        /// </summary>
         public Direction GetStartDirection() { return startDirection; }
 
-        /// <summary>Gets the edge the path leaves by.</summary>
+        /// <summary>
+        /// Gets the edge the path leaves by.
+        /// </summary>
         public Direction GetEndDirection() { return endDirection; }
 
         /// <summary>
@@ -405,16 +393,24 @@ public static class Utility
             return startDirection.Flip() != endDirection;
         }
 
-        /// <summary>Whether the path is in use (new paths are).</summary>
+        /// <summary>
+        /// Whether the path is in use (new paths are).
+        /// </summary>
         public bool GetActive() { return active; }
 
-        /// <summary>Sets whether the path is in use.</summary>
+        /// <summary>
+        /// Sets whether the path is in use.
+        /// </summary>
         public void SetActive(bool active) { this.active = active; }
 
-        /// <summary>Gets the first point.</summary>
+        /// <summary>
+        /// Gets the first point.
+        /// </summary>
         public Vector3 GetStartPoint() { return points[0]; }
 
-        /// <summary>Moves the first point.</summary>
+        /// <summary>
+        /// Moves the first point.
+        /// </summary>
         public void SetStartPoint(Vector3 point) { points[0] = point; }
     }
 
@@ -460,13 +456,21 @@ public static class Utility
         return new Vector3(x - (LevelInfo.GetWidth() - 1) / 2f, y - (LevelInfo.GetHeight() - 1) / 2f, 0);
     }
 
-    /// <inheritdoc cref="GridToWorld(float, float)"/>
+    /// <summary>
+    /// Gets the world position of a grid position given as a vector.
+    /// </summary>
+    /// <param name="gridPosition">The grid position, in tiles.</param>
+    /// <returns>The world position, at z 0.</returns>
     public static Vector3 GridToWorld(Vector2 gridPosition)
     {
         return GridToWorld(gridPosition.x, gridPosition.y);
     }
 
-    /// <inheritdoc cref="GridToWorld(float, float)"/>
+    /// <summary>
+    /// Gets the world position of a tile.
+    /// </summary>
+    /// <param name="gridPosition">The tile; z is ignored.</param>
+    /// <returns>The world position, at z 0.</returns>
     public static Vector3 GridToWorld(Vector3Int gridPosition)
     {
         return GridToWorld(gridPosition.x, gridPosition.y);

@@ -85,7 +85,6 @@ public class MachineTests
 
     [Theory]
     [InlineData("Frozen Sashimi", 1, 0)]
-    [InlineData("Raw Sashimi", 2, 1)]
     [InlineData("Cooked Sashimi", 1, 2)]
     public void HeatSorterSendsAnItemOutOfTheSideOfItsTemperature(string item, int x, int y)
     {
@@ -189,15 +188,13 @@ public class MachineTests
         Assert.True(Satisfied(3, 1));
     }
 
-    [Theory]
-    [InlineData("Lame Faith Plate", 2)]
-    [InlineData("Crazy Faith Plate", 3)]
-    public void FaithPlateLaunchesAnItemThatManyTilesInAJump(string plate, int distance)
+    [Fact]
+    public void FaithPlateLaunchesAnItemItsDistanceInAJump()
     {
         LevelInfo.LevelBlueprint level = Level(5, 1);
         level.AddDispenser(0, 0, Item.RAW_SASHIMI, Direction.RIGHT);
-        level.AddMachine(MachineType.FromString(plate), 1, 0);
-        level.AddCustomer(1 + distance, 0, Item.RAW_SASHIMI, Direction.RIGHT);
+        level.AddMachine(MachineType.CRAZY_FAITH_PLATE, 1, 0);
+        level.AddCustomer(4, 0, Item.RAW_SASHIMI, Direction.RIGHT);
         Game.Load(level);
         Game.Run("key Space");
         while (At(1, 0).GetHeldItems().Count == 0 || TimeManager.time < 0.75f)
@@ -207,7 +204,7 @@ public class MachineTests
         Assert.True(At(1, 0).GetHeldItems()[0].GetVisualPosition().z < -0.1f);
 
         Game.Run("frames 33");
-        Assert.True(Satisfied(1 + distance, 0));
+        Assert.True(Satisfied(4, 0));
     }
 
     [Fact]

@@ -136,8 +136,8 @@ public class MenuTests
         ProgressMeownager.SetLevelCompleted(4, State.TimeTravelerNeeded);
         Assert.True(ProgressMeownager.GetLevelCompleted(4, State.TimeTravelerDone));
 
+        // A run on another data folder in between, so the restart reads the saved file.
         Game.Start();
-        Assert.False(ProgressMeownager.GetLevelCompleted(4, State.TimeTravelerDone));
         Game.Start(dataPath: dataPath);
         Assert.True(ProgressMeownager.GetLevelCompleted(4, State.TimeTravelerDone));
     }

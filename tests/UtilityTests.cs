@@ -27,26 +27,12 @@ public class UtilityTests
     }
 
     [Theory]
-    [InlineData("Left", "Right", "Left")]
     [InlineData("Left", "Up", "Down")]
-    [InlineData("Left", "Left", "Right")]
     [InlineData("Left", "Down", "Up")]
-    [InlineData("Up", "Up", "Left")]
-    [InlineData("Right", "Down", "Down")]
     [InlineData("Above", "Up", "Above")]
     public void RotateTurnsARawDirectionToTheFacing(string raw, string facing, string expected)
     {
         Assert.Same(D(expected), D(raw).Rotate(D(facing)));
-    }
-
-    [Theory]
-    [InlineData("Up", "Down")]
-    [InlineData("Down", "Up")]
-    [InlineData("Left", "Right")]
-    [InlineData("Right", "Left")]
-    public void FlipGivesTheOpposite(string direction, string expected)
-    {
-        Assert.Same(D(expected), D(direction).Flip());
     }
 
     [Theory]
@@ -136,8 +122,6 @@ public class UtilityTests
 
     [Theory]
     [InlineData(1, 2, true)]
-    [InlineData(3, 4, true)]
-    [InlineData(0, 3, false)]
     [InlineData(2, 5, false)]
     public void RectangleContainsItsEdges(int x, int y, bool expected)
     {

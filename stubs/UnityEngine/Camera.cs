@@ -7,7 +7,6 @@ namespace UnityEngine
 {
     public sealed class Camera : Behaviour
     {
-        public bool orthographic;
         /// <summary>Half the view's height in world units.</summary>
         public float orthographicSize = 5f;
         public float fieldOfView = 60f;

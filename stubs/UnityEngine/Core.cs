@@ -82,8 +82,6 @@ namespace UnityEngine
         public string tag = "Untagged";
         public Transform transform { get; private set; }
 
-        public GameObject() : this("New Game Object") { }
-
         public GameObject(string name) : this(name, false)
         {
             EngineHost.Register(this);
@@ -416,7 +414,7 @@ namespace UnityEngine
 
     public sealed class WaitForEndOfFrame { }
 
-    public enum KeyCode { None, Escape, Space, Return, R, Y, Z, Delete }
+    public enum KeyCode { Escape, Space, R, Y, Z }
 
     public static class Input
     {

@@ -20,23 +20,17 @@ namespace UnityEngine.Rendering.PostProcessing
     [Serializable]
     public sealed class BoolParameter : ParameterOverride<bool> { }
 
-    public enum PostProcessEvent { BeforeTransparent, BeforeStack, AfterStack }
+    public enum PostProcessEvent { BeforeStack }
 
     /// <summary>Names the renderer class of an effect settings class.</summary>
     [AttributeUsage(AttributeTargets.Class, AllowMultiple = false)]
     public sealed class PostProcessAttribute : Attribute
     {
         public readonly Type renderer;
-        public readonly PostProcessEvent eventType;
-        public readonly string menuItem;
-        public readonly bool allowInSceneView;
 
         public PostProcessAttribute(Type renderer, PostProcessEvent eventType, string menuItem, bool allowInSceneView = true)
         {
             this.renderer = renderer;
-            this.eventType = eventType;
-            this.menuItem = menuItem;
-            this.allowInSceneView = allowInSceneView;
         }
     }
 
@@ -87,7 +81,6 @@ namespace UnityEngine.Rendering.PostProcessing
         public CommandBuffer command { get; set; }
         public RenderTargetIdentifier source { get; set; }
         public RenderTargetIdentifier destination { get; set; }
-        public int screenWidth { get; set; }
         public int screenHeight { get; set; }
         public PropertySheetFactory propertySheets { get; set; }
     }
@@ -141,7 +134,6 @@ namespace UnityEngine.Rendering.PostProcessing
             context.command.Clear();
             context.source = BuiltinRenderTextureType.CameraTarget;
             context.destination = camera.targetTexture != null ? camera.targetTexture : BuiltinRenderTextureType.CameraTarget;
-            context.screenWidth = camera.PixelWidth;
             context.screenHeight = camera.PixelHeight;
 
             foreach (PostProcessEffectSettings effect in effects)
