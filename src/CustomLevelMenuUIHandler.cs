@@ -63,8 +63,8 @@ public class CustomLevelMenuUIHandler : MonoBehaviour
     }
 
     /// <summary>
-    /// A null section means there is no holder for the type or no level.json in the folder, so
-    /// nothing is queued.
+    /// A null section means there is no holder for the type or no readable level.json in the
+    /// folder, so nothing is queued.
     /// </summary>
     void CreateButtonAndQueueThumbnail(string folderPath, UIConstructor.ButtonType buttonType)
     {
@@ -224,6 +224,7 @@ public class CustomLevelMenuUIHandler : MonoBehaviour
             else
             {
                 string path = GetDownloadedLevelPathWithID(id);
+                if (path == null) return;
                 //Didn't have to download again, we can go ahead and callback with the level path. 
                 this.DownloadLevelCallBack.Invoke(path);
             }
@@ -283,7 +284,8 @@ public class CustomLevelMenuUIHandler : MonoBehaviour
         }
         /// <summary>
         /// Instantiates a button under the holder for the given type and configures it from the
-        /// folder's level.json. Returns null, creating nothing, when either is missing.
+        /// folder's level.json. Returns null, creating nothing, when either is missing or the
+        /// level.json is empty or malformed.
         /// </summary>
         public CustomLevelUISection CreateButton(string folderPath, ButtonType buttonType)
         {
@@ -314,13 +316,24 @@ public class CustomLevelMenuUIHandler : MonoBehaviour
                 return null;
 
 
+            //Deserialize the json to get the name of the level; an empty or malformed one gives no button
+            LevelInfo.LevelBlueprint blueprint;
+            try
+            {
+                blueprint = JsonConvert.DeserializeObject<LevelInfo.LevelBlueprint>(File.ReadAllText(levelDataPath));
+            }
+            catch (JsonException)
+            {
+                return null;
+            }
+            if (blueprint == null)
+                return null;
+
             //instantiate button as per normal
             GameObject instantiatedButton = GameObject.Instantiate(levelButtonPrefab, Vector3.zero, Quaternion.identity);
             // Passing false keeps the prefab's local layout instead of its world position.
             instantiatedButton.transform.SetParent(instantiatedAt, false);
 
-            //Deserialize the json to get the name of the level
-            LevelInfo.LevelBlueprint blueprint = JsonConvert.DeserializeObject<LevelInfo.LevelBlueprint>(File.ReadAllText(levelDataPath));
             string levelName = blueprint.name;
             // Unnamed levels still get a label on their button.
             if (levelName == null) levelName = "no name";

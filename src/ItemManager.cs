@@ -88,6 +88,12 @@ public class ItemManager
 
         public static ItemType FromString(string name)
         {
+            // A dispenser or customer with no item is saved with a null name.
+            if (name == null)
+            {
+                return null;
+            }
+
             if (itemTypes.TryGetValue(name, out ItemType found))
             {
                 return found;

@@ -165,7 +165,7 @@ public static class LevelInfo
     
     /// <summary>
     /// Places a machine on a special tile for conveyors using the two previous tiles. Using
-    /// <see cref="InputInfo.GetHoveredTile"/> and <see cref="InputInfo.GetHoveredTileLastFrame"/>. If the given x and y
+    /// the given tile and <see cref="InputInfo.GetHoveredTileLastFrame"/>. If the given x and y
     /// do not match the <see cref="InputInfo.GetHoveredTile()">current hovered tile</see>, then this method calculates
     /// based off of the <c>InputInfo.GetHoveredTile()</c> of last frame (otherwise for first conveyors in level editors
     /// and town maps, the direction calculated would be to the direction arrows themselves).
@@ -175,7 +175,7 @@ public static class LevelInfo
     public static void PlaceConveyor(int x, int y)
     {
         // Creates a blueprint for a conveyor belt and puts it in the level.
-        Utility.Direction direction = Utility.Direction.GetDirectionTo(InputInfo.GetHoveredTileLastFrame(), InputInfo.GetHoveredTile());
+        Utility.Direction direction = Utility.Direction.GetDirectionTo(InputInfo.GetHoveredTileLastFrame(), new Vector3(x, y, 0));
         
         Dictionary<string, object> blueprint = new Dictionary<string, object>
         {

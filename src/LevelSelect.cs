@@ -89,11 +89,11 @@ public class LevelSelect : MonoBehaviour, IPointerEnterHandler, IPointerExitHand
       }
       
       // With all levels unlocked, the hourglass shows wherever the blueprint allows a time
-      // traveler. Otherwise it shows only once that state has been recorded, and only when a
-      // prefab is assigned.
-      if ((ProgressMeownager.GetAllLevelsUnlocked() && LevelInfo.LevelBlueprint.UnserializeLevel(levelID)?.GetTimeTravelerCouldBeInLevel() == true) || 
-          ((ProgressMeownager.GetLevelCompleted(levelID, ProgressMeownager.CompletedState.TimeTravelerNeeded) || ProgressMeownager.GetLevelCompleted(levelID, ProgressMeownager.CompletedState.TimeTravelerDone)) 
-            && timeTravelerInstance != null))
+      // traveler. Otherwise it shows only once that state has been recorded. Either way, only
+      // when a prefab is assigned.
+      if (((ProgressMeownager.GetAllLevelsUnlocked() && LevelInfo.LevelBlueprint.UnserializeLevel(levelID)?.GetTimeTravelerCouldBeInLevel() == true) || 
+          (ProgressMeownager.GetLevelCompleted(levelID, ProgressMeownager.CompletedState.TimeTravelerNeeded) || ProgressMeownager.GetLevelCompleted(levelID, ProgressMeownager.CompletedState.TimeTravelerDone))) 
+            && timeTravelerInstance != null)
       {
         spawnedTimeTraveler = Instantiate(timeTravelerInstance, transform, false);
         spawnedTimeTraveler.transform.Find("HourGlassButton").GetComponent<LevelSelect>().InitTimeTraveler(levelID);

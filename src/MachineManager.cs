@@ -1128,7 +1128,7 @@ public static class MachineManager
         public override Dictionary<string,object> GenerateBlueprint()
         {
             Dictionary<string, object> blueprint = base.GenerateBlueprint();
-            blueprint["itemType"] = itemType.GetName();
+            blueprint["itemType"] = itemType?.GetName();
             return blueprint;
         }
     }
@@ -1205,7 +1205,7 @@ public static class MachineManager
         public override Dictionary<string, object> GenerateBlueprint()
         {
             Dictionary<string, object> blueprint = base.GenerateBlueprint();
-            blueprint["itemType"] = itemType.GetName();
+            blueprint["itemType"] = itemType?.GetName();
             return blueprint;
         }
     }

@@ -36,6 +36,11 @@ public class CustomLevelTests
         WriteLevel(created, "1", "First");
         WriteLevel(created, "2", null);
         Directory.CreateDirectory(created + "/3");
+        // Empty and malformed level files give no button and stop no listing.
+        Directory.CreateDirectory(created + "/4");
+        File.WriteAllText(created + "/4/level.json", "");
+        Directory.CreateDirectory(created + "/5");
+        File.WriteAllText(created + "/5/level.json", "{\"name\" \"Broken\"");
         Game.Run("click EditorButton", "frames 3");
     }
 

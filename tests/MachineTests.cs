@@ -253,6 +253,10 @@ public class MachineTests
         Assert.Single(At(1, 1).GetHeldItems());
         Assert.False(Game.Active("WinMenu"));
         Assert.False(ProgressMeownager.GetLevelCompleted(1, ProgressMeownager.CompletedState.NormalDone));
+
+        // A customer with no item is written and read back as one.
+        ((MachineManager.Customer)At(1, 1)).SetItem(null);
+        Assert.Null(Item.FromString((string)At(1, 1).GenerateBlueprint()["itemType"]));
     }
 
     [Fact]

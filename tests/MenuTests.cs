@@ -88,6 +88,10 @@ public class MenuTests
         Game.Start();
         ProgressMeownager.SetLevelCompleted(1, State.NormalDone);
         Game.Run("click SettingsButton", "click UnlockAllLevelsButton", "click BackButton", "frames 1");
+        // A cell with no hourglass prefab shows none, where level 3 would offer one.
+        LevelSelect cell = GameObject.Find("B (3)").GetComponent<LevelSelect>();
+        cell.timeTravelerInstance = null;
+        cell.Refresh();
         Game.Run("click B (9)", "frames 1");
         Assert.Equal(9, Main.lastLoadedLevel);
 
