@@ -323,12 +323,12 @@ public static class MachineManager
 
         public List<Utility.Direction> GetInputs()
         {
-            List<Utility.Direction> outputs = new();
-            foreach (Utility.Direction output in GetMachineType().GetInputs())
+            List<Utility.Direction> inputs = new();
+            foreach (Utility.Direction input in GetMachineType().GetInputs())
             {
-                outputs.Add(output.Rotate(GetDirection()));
+                inputs.Add(input.Rotate(GetDirection()));
             }
-            return outputs;
+            return inputs;
         }
 
         public List<Utility.Direction> GetInputsRaw()
@@ -888,12 +888,12 @@ public static class MachineManager
         public override void UpdateSurroundings()
         {
             Dictionary<Utility.Direction, bool> outputInput = new() { { Utility.Direction.UP, false }, { Utility.Direction.LEFT, false }, { Utility.Direction.DOWN, false } };
-            List<Utility.Direction> outputs = GetInputs();
-            List<Utility.Direction> outputsRaw = GetInputsRaw();
-            for (int i = 0; i < outputs.Count; i++)
+            List<Utility.Direction> inputs = GetInputs();
+            List<Utility.Direction> inputsRaw = GetInputsRaw();
+            for (int i = 0; i < inputs.Count; i++)
             {
-                Utility.Direction direction = outputs[i];
-                Utility.Direction rawDirection = outputsRaw[i];
+                Utility.Direction direction = inputs[i];
+                Utility.Direction rawDirection = inputsRaw[i];
                 Machine machine = LevelInfo.GetMachineAt(GetPosition() + direction.GetVector());
                 if (machine != null && machine.OutputsToLocation(GetPosition()))
                 {
