@@ -292,7 +292,7 @@ public static class ConveyorScaleRenderer {
 
       // Shifts the body so its far end still reaches the tip once it is stretched. With bodyScale
       // 1 it sits at start plus 0 along the segment.
-      Vector3 middlePos = start + dir * (tailLength - (tailLength) * bodyScale);
+      Vector3 middlePos = start + dir * (tailLength - tailLength * bodyScale);
 
       Vector3 middleScaleVec = new Vector3(100f * bodyScale, 100f, 100f);
 

@@ -202,21 +202,19 @@ public class CustomLevelMenuUIHandler : MonoBehaviour
         private void FindLevelById(PublishedFileId_t id)
         {
             uint itemState = SteamUGC.GetItemState(id);
-            bool _isSubscribed = (itemState & (uint)EItemState.k_EItemStateSubscribed) != 0;
-            bool _isInstalled = (itemState & (uint)EItemState.k_EItemStateInstalled) != 0;
+            bool isSubscribed = (itemState & (uint)EItemState.k_EItemStateSubscribed) != 0;
+            bool isInstalled = (itemState & (uint)EItemState.k_EItemStateInstalled) != 0;
 
             // Items that are no longer subscribed produce no button.
-            if (!_isSubscribed)
+            if (!isSubscribed)
             {
                 return;
             }
 
-            if (!_isInstalled)
+            if (!isInstalled)
             {
                 if (m_DownloadItemResults.Count == 0)
-                    m_DownloadItemResults.Add(Callback<DownloadItemResult_t>.Create(new Callback<DownloadItemResult_t>.DispatchDelegate(delegate (DownloadItemResult_t result) {
-                        this.OnDownloadItemResult(result);
-                    })));
+                    m_DownloadItemResults.Add(Callback<DownloadItemResult_t>.Create(OnDownloadItemResult));
                 SteamUGC.DownloadItem(id, true);
 
                 //The level path is delivered from "OnDownloadItemResult" once the download completes.
@@ -247,11 +245,8 @@ public class CustomLevelMenuUIHandler : MonoBehaviour
 
         string GetDownloadedLevelPathWithID(PublishedFileId_t id)
         {
-            string path = "";
-            ulong _;
-            uint __;
             // 1024 is the size limit for the returned folder path.
-            bool result = SteamUGC.GetItemInstallInfo(id, out _, out path, 1024u, out __);
+            bool result = SteamUGC.GetItemInstallInfo(id, out _, out string path, 1024u, out _);
             if (!result)
             {
                 Debug.Log("could not find workshop item. path: " + path);

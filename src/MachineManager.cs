@@ -1324,7 +1324,7 @@ public static class MachineManager
         private readonly List<SortingType> directionTemperatures;
         private readonly JArray directionTemperaturesJArray;
 
-        private static List<SortingType> parseSortingTypeList(JArray jArray)
+        private static List<SortingType> ParseSortingTypeList(JArray jArray)
         {
             List<SortingType> result = new List<SortingType>();
             for (int i = 0; i < jArray.Count; i++)
@@ -1337,7 +1337,7 @@ public static class MachineManager
         public HeatSorter(Dictionary<string, object> parameters) : base(MachineType.HEAT_SORTER, parameters)
         {
             directionTemperaturesJArray = (JArray)parameters["directionTemperatures"];
-            directionTemperatures = parseSortingTypeList(directionTemperaturesJArray);
+            directionTemperatures = ParseSortingTypeList(directionTemperaturesJArray);
             for (int i = 0; i < directionTemperatures.Count; i++)
             {
                 NewSide((i - 1) * 90, directionTemperatures[i]);
@@ -1457,10 +1457,9 @@ public static class MachineManager
 
             JArray ingredientTypesJArray = (JArray)parameters["ingredientTypes"];
             List <ItemManager.ItemType> ingredientTypesList = new List<ItemManager.ItemType>();
-            foreach (string v in ingredientTypesJArray.Select(v => (string)v))
+            foreach (string name in ingredientTypesJArray.Select(token => (string)token))
             {
-                var element = ItemManager.ItemType.FromString(v);
-                ingredientTypesList.Add(element);
+                ingredientTypesList.Add(ItemManager.ItemType.FromString(name));
             }
             ingredientTypes = ingredientTypesList.ToArray();
             outputType = ItemManager.ItemType.FromString((string)parameters["outputType"]);
@@ -1557,7 +1556,7 @@ public static class MachineManager
             for (int i = 0; i < heldItems.Count; i++)
             {
                 HeldItem item = heldItems[i];
-                Vector3Int position = (Vector3Int)(item.GetOutputDirection().GetVector() * launchDistance) + GetPosition();
+                Vector3Int position = item.GetOutputDirection().GetVector() * launchDistance + GetPosition();
                 if (OutputToOutput(item, position))
                 {
                     moved = true;
