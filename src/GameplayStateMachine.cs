@@ -37,7 +37,7 @@ public static class GameplayStateMachine
         return state;
     }
 
-    public static GameplayState GetCurrentstate()
+    public static GameplayState GetCurrentState()
     {
         return currentState;
     }

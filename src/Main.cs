@@ -72,10 +72,10 @@ public class Main : MonoBehaviour {
 			// Orbiting starts only on a fresh left click away from UI, then continues while the
 			// button is held and orbit is allowed.
 			if (!orbiting) {
-				orbiting = GameplayStateMachine.GetCurrentstate().CanOrbit && !InputInfo.MouseOverUI() && InputInfo.MouseLeftClick();
+				orbiting = GameplayStateMachine.GetCurrentState().CanOrbit && !InputInfo.MouseOverUI() && InputInfo.MouseLeftClick();
 			}
 			else {
-				orbiting = GameplayStateMachine.GetCurrentstate().CanOrbit && InputInfo.MouseLeft() && InteractableObjectManager.AllowOrbit();
+				orbiting = GameplayStateMachine.GetCurrentState().CanOrbit && InputInfo.MouseLeft() && InteractableObjectManager.AllowOrbit();
 			}
 			FloorHighlightRenderer.Update();
 		}
